@@ -319,10 +319,7 @@ namespace USB_C_Dock_Firmware_Update_tool
         public void BackupFWUpdateLogs(FirmwareInfo fw)
         {
                 loger.Info(String.Format("FW {0} execute log:",fw.DisplayName));
-                // The existence check uses CheckTarget as given, but the read uses strBasePath +
-                // CheckTarget, so the two point to the same file only when the working directory
-                // is the base folder.
-                if (File.Exists(fw.CheckTarget))
+                if (File.Exists(this.strBasePath + fw.CheckTarget))
                 {
                     loger.Info(String.Format("{0}",File.ReadAllText(this.strBasePath + fw.CheckTarget)));
                 if (string.Compare(System.IO.Path.GetExtension(fw.CheckTarget), ".txt", true) == 0)
