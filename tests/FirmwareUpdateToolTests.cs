@@ -55,13 +55,13 @@ namespace Tests
         public void CheckVersionLatestComparesPartByPart(string dockVersion, bool latest)
         {
             string dir = Package.NewDir();
-            File.WriteAllText(dir + "version.txt", "Dock FW Ver " + dockVersion + "\n");
-            var task = new Task(true)
+            File.WriteAllText(dir + "dock.txt", "Dock FW Ver " + dockVersion + "\n");
+            var task = new Task(false)
             {
                 updated_tips = dir + "updated_tips.txt",
                 update_firms = new Dictionary<string, FirmwareModel>
                 {
-                    ["verify"] = new FirmwareModel { tool = "true", parameters = "{0}", check_file = dir + "version.txt", pass_value = "1.2.4" },
+                    ["verify"] = new FirmwareModel { tool = "cp", parameters = "{0}" + dir + "dock.txt " + dir + "version.txt", check_file = dir + "version.txt", pass_value = "1.2.4" },
                 },
             };
             Assert.Equal(latest, task.check_version_latest());
@@ -79,6 +79,14 @@ namespace Tests
             Assert.Equal(1, task.check_result(firm));
             File.WriteAllText(firm.check_file, "flashing\n\nresult: PASS\n");
             Assert.Equal(0, task.check_result(firm));
+        }
+
+        [Fact]
+        public void CallProcessReadsAToolsOutputToItsEnd()
+        {
+            var call = System.Threading.Tasks.Task.Run(() => new Task(true).call_process("seq", "200000"));
+            Assert.True(call.Wait(10000));
+            Assert.Equal(0, call.Result);
         }
 
         [Fact]

@@ -87,7 +87,12 @@ namespace FirmwareUpdateTool
         {
             int result = 0;
             _log.Info("Call update firmware task.");
-            // The update tool's exit code is ignored; success is judged only from its check file.
+            // The update tool's exit code is ignored; success is judged only from its check file,
+            // which is deleted first so a file left from an earlier run is not read as this one's.
+            if (File.Exists(update_firms["update"].check_file))
+            {
+                File.Delete(update_firms["update"].check_file);
+            }
             call_process(update_firms["update"].tool, string.Format(update_firms["update"].parameters, update_method));
             result = check_result(update_firms["update"]);
             _log.Info("update firmware task end.");
@@ -111,13 +116,14 @@ namespace FirmwareUpdateTool
             Process process = new Process();
             process.StartInfo.UseShellExecute = false;
             process.StartInfo.Arguments = parameters;
-            // Standard output is redirected but never read, so a tool that writes a lot could
-            // block before exiting.
+            // Standard output is redirected and read to its end before waiting, so a tool that
+            // writes a lot does not block before exiting.
             process.StartInfo.RedirectStandardOutput = true;
             process.StartInfo.RedirectStandardInput = true;
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.FileName = tool;
             process.Start();
+            process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             _log.Info(string.Format("FileName:{0}.", process.StartInfo.FileName));
             _log.Info(string.Format("arguments:{0}.", process.StartInfo.Arguments));
@@ -131,6 +137,11 @@ namespace FirmwareUpdateTool
         {
             bool latest = false;
             _log.Info("Check version latest.");
+            // A version file left from an earlier run is deleted, so only this call's output is read.
+            if (File.Exists(update_firms["verify"].check_file))
+            {
+                File.Delete(update_firms["verify"].check_file);
+            }
             call_process(update_firms["verify"].tool, string.Format(update_firms["verify"].parameters, update_method));
             // A missing version file counts as not latest, so an update is then attempted.
             if (!File.Exists(update_firms["verify"].check_file))
