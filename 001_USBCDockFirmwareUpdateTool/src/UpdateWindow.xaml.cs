@@ -195,8 +195,8 @@ namespace USB_C_Dock_Firmware_Update_tool
             }
             this.IsUpdate = true;
             // flag holds only the outcome of the last package that ran, so the final result is
-            // Pass only when the last package run succeeded. It stays false when nothing is
-            // selected.
+            // Pass only when the last package run succeeded and Close did not stop the run. It
+            // stays false when nothing is selected.
             bool flag = false;
             if (File.Exists(loger_file_path))
             {
@@ -206,6 +206,7 @@ namespace USB_C_Dock_Firmware_Update_tool
             {
                 if (!this.IsUpdate)
                 {
+                    flag = false;
                     break;
                 }
                 if (fw.IsChioce&& fw.UpdateStatus != 1 && fw.UpdateStatus != 2)
