@@ -35,7 +35,7 @@ namespace USB_C_Dock_Firmware_Update_Tool
                     File.Delete(file_path);
                 }
                 loger.Info("Silent install process start.");
-                string strPathConfig = strBasePath + "Config.ini";
+                string strPathConfig = strBasePath + Utils.ConfigFileName;
                 // A missing Config.ini is only logged and the method still returns 0, so callers
                 // cannot tell it apart from success by the return value.
                 if (File.Exists(strPathConfig))
@@ -73,25 +73,25 @@ namespace USB_C_Dock_Firmware_Update_Tool
                 loger.Error("Not found any fw,skip to update fw.");
                 return false;
             }
-            string strPathConfig = strBasePath + "Config.ini";
+            string strPathConfig = strBasePath + Utils.ConfigFileName;
             for (int i = 1; i <= tc.TargetCount; i++)
             {
-                string TargetSerial = "target" + i;
+                string TargetSerial = Utils.DefualtTargetSecton + i;
                 FirmwareInfo fwInfo = new FirmwareInfo();
-                fwInfo.DisplayName = USB_C_Dock_Firmware_Update_tool.Utils.ReadString(TargetSerial, "DisplayName", strPathConfig);
-                fwInfo.CheckTarget = USB_C_Dock_Firmware_Update_tool.Utils.ReadString(TargetSerial, "ResultCheckTarget", strPathConfig);
-                fwInfo.Path = USB_C_Dock_Firmware_Update_tool.Utils.ReadString(TargetSerial, "TargetPath", strPathConfig);
-                fwInfo.Version = USB_C_Dock_Firmware_Update_tool.Utils.ReadString(TargetSerial, "DisplayVersion", strPathConfig);
-                fwInfo.Parameter = USB_C_Dock_Firmware_Update_tool.Utils.ReadString(TargetSerial, "TargetParameter", strPathConfig);
-                fwInfo.TipsBeforeStart = USB_C_Dock_Firmware_Update_tool.Utils.ReadString(TargetSerial, "TipsBeforeStart", strPathConfig);
-                string tiemSpanAfterExecution = USB_C_Dock_Firmware_Update_tool.Utils.ReadString(TargetSerial, "TiemSpanAfterExecution", strPathConfig);
+                fwInfo.DisplayName = Utils.ReadString(TargetSerial, Utils.DisplayNameKey, strPathConfig);
+                fwInfo.CheckTarget = Utils.ReadString(TargetSerial, Utils.ResultCheckTargetKey, strPathConfig);
+                fwInfo.Path = Utils.ReadString(TargetSerial, Utils.TargetPathKey, strPathConfig);
+                fwInfo.Version = Utils.ReadString(TargetSerial, Utils.DisplayVersionKey, strPathConfig);
+                fwInfo.Parameter = Utils.ReadString(TargetSerial, Utils.TargetParameterKey, strPathConfig);
+                fwInfo.TipsBeforeStart = Utils.ReadString(TargetSerial, Utils.TipsBeforeStartKey, strPathConfig);
+                string tiemSpanAfterExecution = Utils.ReadString(TargetSerial, Utils.TiemSpanAfterExecutionKey, strPathConfig);
                 // The wait is read in whole seconds. An empty value means no wait, and a
                 // non-numeric value throws, which update_fw_entry catches and turns into -1.
                 fwInfo.TiemSpanAfterExecution = string.IsNullOrEmpty(tiemSpanAfterExecution) ? 0 : Convert.ToInt32(tiemSpanAfterExecution);
-                fwInfo.UpdateErrorTips = USB_C_Dock_Firmware_Update_tool.Utils.ReadString(TargetSerial, "UpdateErrorTips", strPathConfig);
-                fwInfo.UpdateOKTips = USB_C_Dock_Firmware_Update_tool.Utils.ReadString(TargetSerial, "UpdateOKTips", strPathConfig);
-                fwInfo.ResultCheckContent = USB_C_Dock_Firmware_Update_tool.Utils.ReadString(TargetSerial, "ResultCheckContent", strPathConfig);
-                fwInfo.UpdateToolName = USB_C_Dock_Firmware_Update_tool.Utils.ReadString(TargetSerial, "UpdateToolName", strPathConfig);
+                fwInfo.UpdateErrorTips = Utils.ReadString(TargetSerial, Utils.UpdateErrorTipsKey, strPathConfig);
+                fwInfo.UpdateOKTips = Utils.ReadString(TargetSerial, Utils.UpdateOKTipsKey, strPathConfig);
+                fwInfo.ResultCheckContent = Utils.ReadString(TargetSerial, Utils.ResultCheckContentKey, strPathConfig);
+                fwInfo.UpdateToolName = Utils.ReadString(TargetSerial, Utils.UpdateToolNameKey, strPathConfig);
                 fwInfo.IsChioce = true;
                 fwInfo.UpdateStatus = 0;
                 if (!string.IsNullOrEmpty(fwInfo.DisplayName))

@@ -115,23 +115,23 @@ namespace USB_C_Dock_Firmware_Update_tool
             {
                 // All entries start selected, which matches the "All" checkbox.
                 this.cb_allCheck.IsChecked = true;
-                string strPathConfig = this.strBasePath + "Config.ini";
+                string strPathConfig = this.strBasePath + Utils.ConfigFileName;
                 for (int i = 1; i <= this.tc.TargetCount; i++)
                 {
-                    string TargetSerial = "target" + i;
+                    string TargetSerial = Utils.DefualtTargetSecton + i;
                     FirmwareInfo fwInfo = new FirmwareInfo();
-                    fwInfo.DisplayName = Utils.ReadString(TargetSerial, "DisplayName", strPathConfig);
-                    fwInfo.CheckTarget = Utils.ReadString(TargetSerial, "ResultCheckTarget", strPathConfig);
-                    fwInfo.Path = Utils.ReadString(TargetSerial, "TargetPath", strPathConfig);
-                    fwInfo.Version = Utils.ReadString(TargetSerial, "DisplayVersion", strPathConfig);
-                    fwInfo.Parameter = Utils.ReadString(TargetSerial, "TargetParameter", strPathConfig);
-                    fwInfo.TipsBeforeStart = Utils.ReadString(TargetSerial, "TipsBeforeStart", strPathConfig);
-                    string tiemSpanAfterExecution = Utils.ReadString(TargetSerial, "TiemSpanAfterExecution", strPathConfig);
+                    fwInfo.DisplayName = Utils.ReadString(TargetSerial, Utils.DisplayNameKey, strPathConfig);
+                    fwInfo.CheckTarget = Utils.ReadString(TargetSerial, Utils.ResultCheckTargetKey, strPathConfig);
+                    fwInfo.Path = Utils.ReadString(TargetSerial, Utils.TargetPathKey, strPathConfig);
+                    fwInfo.Version = Utils.ReadString(TargetSerial, Utils.DisplayVersionKey, strPathConfig);
+                    fwInfo.Parameter = Utils.ReadString(TargetSerial, Utils.TargetParameterKey, strPathConfig);
+                    fwInfo.TipsBeforeStart = Utils.ReadString(TargetSerial, Utils.TipsBeforeStartKey, strPathConfig);
+                    string tiemSpanAfterExecution = Utils.ReadString(TargetSerial, Utils.TiemSpanAfterExecutionKey, strPathConfig);
                     fwInfo.TiemSpanAfterExecution = string.IsNullOrEmpty(tiemSpanAfterExecution) ? 0 : Convert.ToInt32(tiemSpanAfterExecution);
-                    fwInfo.UpdateErrorTips = Utils.ReadString(TargetSerial, "UpdateErrorTips", strPathConfig);
-                    fwInfo.UpdateOKTips = Utils.ReadString(TargetSerial, "UpdateOKTips", strPathConfig);
-                    fwInfo.ResultCheckContent = Utils.ReadString(TargetSerial, "ResultCheckContent", strPathConfig);
-                    fwInfo.UpdateToolName = Utils.ReadString(TargetSerial, "UpdateToolName", strPathConfig);
+                    fwInfo.UpdateErrorTips = Utils.ReadString(TargetSerial, Utils.UpdateErrorTipsKey, strPathConfig);
+                    fwInfo.UpdateOKTips = Utils.ReadString(TargetSerial, Utils.UpdateOKTipsKey, strPathConfig);
+                    fwInfo.ResultCheckContent = Utils.ReadString(TargetSerial, Utils.ResultCheckContentKey, strPathConfig);
+                    fwInfo.UpdateToolName = Utils.ReadString(TargetSerial, Utils.UpdateToolNameKey, strPathConfig);
                     fwInfo.IsChioce = true;
                     fwInfo.UpdateStatus = 0;
                     if (!string.IsNullOrEmpty(fwInfo.DisplayName))
@@ -146,7 +146,7 @@ namespace USB_C_Dock_Firmware_Update_tool
         /// </summary>
         private void GetConfigInfo()
         {
-            string strPathConfig = this.strBasePath + "Config.ini";
+            string strPathConfig = this.strBasePath + Utils.ConfigFileName;
             if (File.Exists(strPathConfig))
             {
                 this.tc =Utils.GetToolConfig();
@@ -155,7 +155,7 @@ namespace USB_C_Dock_Firmware_Update_tool
             }
             // A missing Config.ini shows a message and closes the window. tc and listFWInfos stay
             // null in that case.
-            ShowMsg(string.Format("not found:{0}", strPathConfig));
+            ShowMsg(string.Format(Utils.strNoFindFileErrorMsg, strPathConfig));
             base.Close();
         }
         /// <summary>
@@ -393,7 +393,7 @@ namespace USB_C_Dock_Firmware_Update_tool
             }
             else
             {
-                this.ShowMsg(string.Format("not found:{0}", fw.Path+ fw.UpdateToolName));
+                this.ShowMsg(string.Format(Utils.strNoFindFileErrorMsg, fw.Path+ fw.UpdateToolName));
                 return false;
             }
             return result_1;
