@@ -163,9 +163,7 @@ namespace USB_C_Dock_Firmware_Update_Tool
         private int RunBat(FirmwareInfo fw)
         {
             int ret_result = 0;
-            string currentDir = this.strBasePath;
-            bool flag = File.Exists(currentDir + fw.Path + fw.UpdateToolName);
-            if (flag)
+            if (File.Exists(this.strBasePath + fw.Path + fw.UpdateToolName))
             {
                 using (Process process = new Process())
                 {

@@ -194,10 +194,10 @@ namespace USB_C_Dock_Firmware_Update_tool
                 return;
             }
             this.IsUpdate = true;
-            // flag holds only the outcome of the last package that ran, so the final result is
+            // passed holds only the outcome of the last package that ran, so the final result is
             // Pass only when the last package run succeeded and Close did not stop the run. It
             // stays false when nothing is selected.
-            bool flag = false;
+            bool passed = false;
             if (File.Exists(loger_file_path))
             {
                 File.Delete(loger_file_path);
@@ -206,7 +206,7 @@ namespace USB_C_Dock_Firmware_Update_tool
             {
                 if (!this.IsUpdate)
                 {
-                    flag = false;
+                    passed = false;
                     break;
                 }
                 if (fw.IsChioce&& fw.UpdateStatus != 1 && fw.UpdateStatus != 2)
@@ -222,38 +222,38 @@ namespace USB_C_Dock_Firmware_Update_tool
                             if (this.CheckUpdate(this.strBasePath + fw.CheckTarget, fw.ResultCheckContent))
                             {
                                 fw.UpdateStatus = 2;
-                                flag = true;
+                                passed = true;
                                 this.GetFWUpdatedTips(fw);
                             }
                             else
                             {
                                 fw.UpdateStatus = 3;
-                                flag = false;
+                                passed = false;
                                 this.IsUpdate = false;
                             }
                         }
                         else
                         {
                             fw.UpdateStatus = 4;
-                            flag = true;
+                            passed = true;
                         }
                     }
                     else
                     {
                         fw.UpdateStatus = 3;
-                        flag = false;
+                        passed = false;
                         this.IsUpdate = false;
                     }
                     // Runs for both success and failure so each package's updater output reaches
                     // the log.
                     BackupFWUpdateLogs(fw);
-                    if (!flag)
+                    if (!passed)
                     {
                         this.ShowTips(fw.UpdateErrorTips);
                     }
                 }
             }
-            if (flag)
+            if (passed)
             {
                 string message=  GetFWUpdatedOKTips();
                 if (String.IsNullOrWhiteSpace(message))
@@ -362,9 +362,8 @@ namespace USB_C_Dock_Firmware_Update_tool
         ///</summary>
         private bool RunBat(FirmwareInfo fw)
         {
-            bool result_1;
-            bool flag = File.Exists(this.strBasePath + fw.Path + fw.UpdateToolName);
-            if (flag)
+            bool result;
+            if (File.Exists(this.strBasePath + fw.Path + fw.UpdateToolName))
             {
                 using (Process process = new Process())
                 {
@@ -381,14 +380,13 @@ namespace USB_C_Dock_Firmware_Update_tool
                     loger.Info(String.Format("FileName:{0}.", process.StartInfo.FileName));
                     loger.Info(String.Format("arguments:{0}.", process.StartInfo.Arguments));
                     loger.Info(String.Format("ExitCode:{0}.", process.ExitCode));
-                    bool result = process.ExitCode == 0;
+                    result = process.ExitCode == 0;
                     process.Close();
                     // The configured wait in seconds applies only after exit code 0.
                     if (result)
                     {
                         Thread.Sleep(fw.TiemSpanAfterExecution * 1000);
                     }
-                    result_1= result;
                 }
             }
             else
@@ -396,7 +394,7 @@ namespace USB_C_Dock_Firmware_Update_tool
                 this.ShowMsg(string.Format(Utils.strNoFindFileErrorMsg, fw.Path+ fw.UpdateToolName));
                 return false;
             }
-            return result_1;
+            return result;
         }
 
         ///<summary>
@@ -409,22 +407,17 @@ namespace USB_C_Dock_Firmware_Update_tool
         ///文件中指定的内容</param>
         private bool CheckUpdate(string file, string checkSign)
         {
-            bool flag = File.Exists(file);
-            bool result;
-            if (flag)
+            if (File.Exists(file))
             {
                 string text = File.ReadAllText(file);
                 // The whole file, trimmed, must equal checkSign ignoring case. Finding the text
                 // inside a longer file does not count.
-                bool flag2 = string.Compare(text.Trim(), checkSign, true) == 0;
-                if (flag2)
+                if (string.Compare(text.Trim(), checkSign, true) == 0)
                 {
-                    result = true;
-                    return result;
+                    return true;
                 }
             }
-            result = false;
-            return result;
+            return false;
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
