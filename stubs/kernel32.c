@@ -1,6 +1,6 @@
 /* Stand-in for the Windows kernel32 INI reader, built to libkernel32.so so that Mono's
  * [DllImport("kernel32")] finds it on LD_LIBRARY_PATH. Only GetPrivateProfileString in its
- * Unicode form is here (UTF-16 strings and buffer), the one entry that the jobs call: it reads the
+ * Unicode form is here (UTF-16 strings and buffer), the one entry that Utils.ReadString calls: it reads the
  * INI file (UTF-8), matches section and key without regard to case, trims the value, falls back
  * to the default when the file, section or key is missing, and cuts the result to the buffer
  * size. It returns the number of characters copied. */

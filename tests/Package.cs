@@ -33,7 +33,7 @@ namespace Tests
         public static string Make(string dir = null)
         {
             dir = NewDir(dir);
-                        foreach (string file in UpdaterFiles)
+            foreach (string file in UpdaterFiles)
             {
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), dir + file);
             }
